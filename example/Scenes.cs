@@ -56,10 +56,15 @@ public static class Scenes
     /// <summary>A full-screen box over a dark overlay, drawn over the scene when shown.</summary>
     static T MakeBox<T>(string name, Transform parent, string title) where T : DialogBox, new()
     {
+        return MakeBox(name, parent, title).AddComponent<T>();
+    }
+
+    static GameObject MakeBox(string name, Transform parent, string title)
+    {
         GameObject go = MakeImage(name, parent, Width / 2f, Height / 2f, Width, Height);
         go.AddComponent<CanvasGroup>();
         MakeText("txt" + name + "Title", go.transform, Width / 2f, Height * 0.7f, title);
-        return go.AddComponent<T>();
+        return go;
     }
 
     static Transform MakeCanvas()
@@ -97,16 +102,18 @@ public static class Scenes
         Transform canvas = MakeCanvas();
         MakeBox<QuitBox>("QuitBox", canvas, "Выйти из игры?");
         MakeBox<DialogBox>("RulesBox", canvas, "Правила");
-        SettingsBox settings = MakeBox<SettingsBox>("SettingsBox", canvas, "Настройки");
+        // The switches are made first, so that their Start runs before the box's.
+        GameObject box = MakeBox("SettingsBox", canvas, "Настройки");
         string[] names = { "tgSound", "tgMusic", "tgWin", "tgScreen", "tgStep" };
         MyToggle[] toggles = new MyToggle[names.Length];
         for (int i = 0; i < names.Length; i++)
         {
-            GameObject go = MakeImage(names[i], settings.transform, Width / 2f, 1000f - i * 100f, 120f, 60f);
+            GameObject go = MakeImage(names[i], box.transform, Width / 2f, 1000f - i * 100f, 120f, 60f);
             go.AddComponent<Toggle>();
             toggles[i] = go.AddComponent<MyToggle>();
             toggles[i].pipka = MakeImage("pipka", go.transform, Width / 2f + 26f, 1000f - i * 100f, 50f, 50f).transform;
         }
+        SettingsBox settings = box.AddComponent<SettingsBox>();
         settings.tgSound = toggles[0];
         settings.tgMusic = toggles[1];
         settings.tgWin = toggles[2];
