@@ -829,7 +829,7 @@ public class Solitaire : MonoBehaviour {
 			scoring = 5;
 			// Перевернута карта в колонке
 			Card smart_card = (Card) smart_container;
-			smart_card.SetPrevState( scoring);
+			smart_card.SetPrevState( smart_card.isOpened ? 0 : scoring);
 			smart_card.gameObject.tag = "DRAGGED";
 			if( !smart_card.isOpened) UpdateScoreCounter( scoring);
 			smart_card.OpenCard();
@@ -1203,6 +1203,7 @@ public class Solitaire : MonoBehaviour {
 				if( card != null) {
 					List<HintItem> hints = FindCardHints( card);
 					if( hints.Count > 0) {
+						card.SetPrevState();
 						TakeCardToFindedContainer( card, hints[0].GetCard1);
 						yield return new WaitForSeconds( START_NEXT_CARD);
 					}
@@ -1423,7 +1424,7 @@ public class Solitaire : MonoBehaviour {
 				UpdateScoreCounter( -cs.score);
 				
 				if( cs.LinkedState != null) {
-					if( !cs.LinkedState.card.PrevState.isOpened) containers.Remove( cs.LinkedState.card);
+					if( !cs.LinkedState.isOpened) containers.Remove( cs.LinkedState.card);
 					UpdateScoreCounter( -cs.LinkedState.score);
 					cs.LinkedState.card.ApplyState( cs.LinkedState);
 					history.Remove( cs.LinkedState);
