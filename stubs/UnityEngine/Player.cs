@@ -36,11 +36,6 @@ namespace UnityEngine
             PlayerPrefs.Reload();
         }
 
-        public static void SetLanguage(SystemLanguage language)
-        {
-            Application.systemLanguage = language;
-        }
-
         public static void RegisterScene(string name, Action build)
         {
             scenes[name] = build;
