@@ -859,8 +859,8 @@ public class Solitaire : MonoBehaviour {
 		// Cards moved onto container type -4 are not re-added as drop targets. Every other
 		// destination makes the moved card a target.
 		if( card.containerType != -4) containers.Add( card);
-		container.TakeCards( card);
 		UpdateStepCounter( 1);
+		container.TakeCards( card);
 	}
 
 	private IEnumerator moveCardToDeck1( Card card) {
