@@ -909,7 +909,7 @@ public class Solitaire : MonoBehaviour {
 			Container container = deck1Container.GetTopCard();
 			if( container == null) container = deck1Container;
 			container.TakeCards( card, true, force, 0.3f);
-			card.gameObject.tag = "Untagged";
+			card.gameObject.tag = "DRAGGED";
 			force = false;
 		}
 	}
@@ -1185,9 +1185,9 @@ public class Solitaire : MonoBehaviour {
 		int minutes = (timestamp / 60) % 60;
 		int hours	= (timestamp / 3600) % 24;
 		
-		// Times up to one hour, inclusive, show as mm:ss, and longer ones as hh:mm:ss. Example:
+		// Times under one hour show as mm:ss, and longer ones as hh:mm:ss. Example:
 		// 3725 s gives 01:02:05, and hours wrap after 24.
-		string str = (timestamp <= 3600) ? string.Format("{0:d2}:{1:d2}", minutes, seconds) : string.Format("{0:d2}:{1:d2}:{2:d2}", hours, minutes, seconds);
+		string str = (timestamp < 3600) ? string.Format("{0:d2}:{1:d2}", minutes, seconds) : string.Format("{0:d2}:{1:d2}:{2:d2}", hours, minutes, seconds);
 		return str;
 	}
 	#endregion
