@@ -199,20 +199,21 @@ public static class Program
             GameObject go = GameObject.Find(pile);
             if (go != null)
             {
-                List<string> cards = new List<string>();
-                AddPile(go.GetComponent<Container>(), cards);
-                Console.WriteLine("pile " + go.name + ":" + string.Concat(cards.Select(c => " " + c)));
+                Console.WriteLine(("pile " + go.name + ": " + Pile(go.GetComponent<Container>())).TrimEnd());
             }
         }
     }
 
-    static void AddPile(Container container, List<string> cards)
+    /// <summary>A pile from bottom to top, face-up cards marked with *.</summary>
+    public static string Pile(Container container)
     {
+        List<string> cards = new List<string>();
         for (int i = 0; i < container.cards.Count; i++)
         {
             Card card = container.cards.Get(i);
             cards.Add((card.isOpened ? "*" : "") + card.CardValue);
-            AddPile(card, cards);
+            cards.Add(Pile(card));
         }
+        return string.Join(" ", cards.Where(c => c.Length > 0));
     }
 }

@@ -100,18 +100,7 @@ public sealed class Game : IDisposable
     /// <summary>A pile from bottom to top, face-up cards marked *, as show prints it.</summary>
     public static string Pile(string name)
     {
-        List<string> list = new List<string>();
-        void Add(Container container)
-        {
-            for (int i = 0; i < container.cards.Count; i++)
-            {
-                Card card = container.cards.Get(i);
-                list.Add((card.isOpened ? "*" : "") + card.CardValue);
-                Add(card);
-            }
-        }
-        Add(Find<Container>(name));
-        return string.Join(" ", list);
+        return Program.Pile(Find<Container>(name));
     }
 
     public void Dispose()

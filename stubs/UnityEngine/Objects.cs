@@ -136,7 +136,7 @@ namespace UnityEngine
             active = value;
             if (activeInHierarchy)
             {
-                foreach (MonoBehaviour mb in GetComponentsInTree().OfType<MonoBehaviour>().ToList())
+                foreach (MonoBehaviour mb in Tree().SelectMany(g => g.GetComponents<MonoBehaviour>()).ToList())
                 {
                     mb.WakeUp();
                 }
@@ -182,21 +182,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() where T : class
         {
             return components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        }
-
-        internal IEnumerable<Component> GetComponentsInTree()
-        {
-            foreach (Component c in components.ToList())
-            {
-                yield return c;
-            }
-            foreach (Transform child in transform.children.ToList())
-            {
-                foreach (Component c in child.gameObject.GetComponentsInTree())
-                {
-                    yield return c;
-                }
-            }
         }
 
         internal void DestroyTree()
@@ -371,11 +356,6 @@ namespace UnityEngine
             }
         }
 
-        List<Transform> Siblings()
-        {
-            return parentTransform != null ? parentTransform.children : GameObject.roots.Select(g => (Transform)g.transform).ToList();
-        }
-
         public void SetAsLastSibling()
         {
             SetSiblingIndex(int.MaxValue);
@@ -392,11 +372,6 @@ namespace UnityEngine
             }
             parentTransform.children.Remove(this);
             parentTransform.children.Insert(Math.Min(index, parentTransform.children.Count), this);
-        }
-
-        public int GetSiblingIndex()
-        {
-            return Siblings().IndexOf(this);
         }
     }
 
