@@ -158,6 +158,8 @@ public class Solitaire : MonoBehaviour {
 						cardState.card = Card.FindCard( cardState.cardValue);
 						if (cardState.card == null) {
 							cardState.card = Card.Create( cardState.cardValue);
+							cardState.card.OnFlipFinish += new Card.MethodOnFlipFinish( OnCardFlipFinish);
+							cardState.card.OnTaked 	  += new Container.MethodOnTaked( onContainerCardTaked);
 						}
 						
 						if( cardState.isOpened) {
@@ -409,9 +411,8 @@ public class Solitaire : MonoBehaviour {
 	
 	private bool RestoreFromCurrentState( string str) {
 		bool restored = false;
-		// Even when the saved state fails to parse, the timer, history, score and unblocking below
-		// still run. The method then returns false, so the caller deals a new layout on top of
-		// that.
+		// The timer, history and score are loaded only with a restored state. The unblocking below
+		// always runs; on false the caller deals a new layout.
 		if( str != null) {
 			
 			// Если есть сохранение состояние игры то возобновляем раскладку
@@ -432,11 +433,13 @@ public class Solitaire : MonoBehaviour {
 			}
 		}
 		
-		gameTime = PlayerPrefs.GetInt( PREFS_GAME_TIMER, 0);
-		RestoreHistoryFromPrefs();
-		UpdateStepCounter( history.Count);
-		UpdateScoreCounter( PlayerPrefs.GetInt( PREFS_SCRORES, 0));
-		UpdateGameTimer( gameTime);
+		if( restored) {
+			gameTime = PlayerPrefs.GetInt( PREFS_GAME_TIMER, 0);
+			RestoreHistoryFromPrefs();
+			UpdateStepCounter( history.Count);
+			UpdateScoreCounter( PlayerPrefs.GetInt( PREFS_SCRORES, 0));
+			UpdateGameTimer( gameTime);
+		}
 		isRazdachaBlocked = false;
 		isRunnin = true;
 		return restored;
@@ -608,10 +611,10 @@ public class Solitaire : MonoBehaviour {
 		for( int i=0; i < gos.childCount; i++) {
 			container = gos.GetChild(i).GetComponent<Container>();
 			container.cards.Clear();
-			container.OnTaked += new Container.MethodOnTaked( onContainerCardTaked);
-			((TopCell) container).OnTakeCards += new TopCell.MethodOnTakeCards( onTopCellCardTake);
 			if( tops.Count < gos.childCount) {
 				tops.Add( container);
+				container.OnTaked += new Container.MethodOnTaked( onContainerCardTaked);
+				((TopCell) container).OnTakeCards += new TopCell.MethodOnTakeCards( onTopCellCardTake);
 			}
 		}
 		containers.AddRange( tops);
@@ -620,9 +623,9 @@ public class Solitaire : MonoBehaviour {
 		for( int i=0; i < gos.childCount; i++) {
 			container = gos.GetChild(i).GetComponent<Container>();
 			container.cards.Clear();
-			container.OnTaked += new Container.MethodOnTaked( onContainerCardTaked);
 			if( cells.Count < gos.childCount) {
 				cells.Add( container);
+				container.OnTaked += new Container.MethodOnTaked( onContainerCardTaked);
 			}
 		}
 		containers.AddRange( cells);
@@ -633,10 +636,6 @@ public class Solitaire : MonoBehaviour {
 		
 		UpdateStepCounter( 0, true);
 		UpdateScoreCounter( 0, true);
-		
-		// increment total games count
-		int tgc = PlayerPrefs.GetInt("totalGamesCount");
-		PlayerPrefs.SetInt( "totalGamesCount", tgc + 1);
 	}
 	
 	// отладочная раздача карт
@@ -851,7 +850,7 @@ public class Solitaire : MonoBehaviour {
 			}
 		}
 		if( card.containerType == -2 && ct == -4) {
-			scoring = -15;
+			scoring = (scoreCounter < 15) ? -scoreCounter : -15;
 			UpdateScoreCounter( scoring);
 		} 
 		history.Add( card.PrevState.Clone( scoring));
@@ -1258,6 +1257,10 @@ public class Solitaire : MonoBehaviour {
 
 		PlayerPrefs.SetString( PREFS_CURRENT_GAME, currentGame.ToString());
 		AutoCompete.SetActive( false);
+		
+		// increment total games count
+		int tgc = PlayerPrefs.GetInt("totalGamesCount");
+		PlayerPrefs.SetInt( "totalGamesCount", tgc + 1);
 	}
 
 	private void onTopCellCardTake( Card card) {
@@ -1390,9 +1393,12 @@ public class Solitaire : MonoBehaviour {
 		ResetCards();
 		InitGame();
 		
-		if( PlayerPrefs.GetInt( "WinSwitch", 1) == 1) {
-			string str = RemoteAPI.instance.loadRandomRasklad();
-			RestoreFromCurrentState( str);
+		string str = (PlayerPrefs.GetInt( "WinSwitch", 1) == 1) ? RemoteAPI.instance.loadRandomRasklad() : null;
+		if( str != null) {
+			RestoreGameFromState( new JSONObject( str));
+			isRazdachaBlocked = false;
+			isRunnin = true;
+			onRazdachaFinish();
 		} else {
 			RazdatCards();
 			StartCoroutine( RazdatByColumns());

@@ -103,7 +103,11 @@ public class MenuTests
         string[] texts = { "txtWinGamesValue", "txtWinGamesProcValue", "txtTotalGamesValue", "txtMinGameTime", "txtMinGameSteps", "txtGameRecord" };
         using (Game game = new Game())
         {
-            game.Layout("Col1: *313", "Col2: *112").Start("Klondike").Do("wait 1");
+            // A resumed game counts nothing, a restart one.
+            game.Layout("Col1: *313", "Col2: *112").Start("Klondike").Do("wait 1", "click Solitaire onMenuClick", "wait 2", "click MainScene OnStartButtonClick", "wait 1");
+            Assert.Equal(0, PlayerPrefs.GetInt("totalGamesCount"));
+            game.Do("click Solitaire onRestartGameClick", "wait 1");
+            Assert.Equal(1, PlayerPrefs.GetInt("totalGamesCount"));
             game.Prefs("winGamesCount", 1).Prefs("totalGamesCount", 4).Prefs("minGameTime", 125).Prefs("minGameSteps", 80).Prefs("gameRecord", 900);
             game.Do("click Solitaire onStatisticClick", "wait 1");
             Assert.True(Vis("StatisticsBox"));

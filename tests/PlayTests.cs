@@ -10,7 +10,8 @@ public class PlayTests
     {
         using (Game game = new Game())
         {
-            game.Start("Klondike").Do("wait 3");
+            // Counters and history a won game leaves behind (the win drops only LastState).
+            game.Prefs("History", "[{\"value\":-1}]").Prefs("Score", 20).Prefs("Timer", 51).Start("Klondike").Do("wait 3", "click Solitaire onUndoClick", "wait 1");
             for (int n = 1; n <= 7; n++)
             {
                 Assert.Matches("^(\\d{3} ){" + (n - 1) + "}\\*\\d{3}$", Game.Pile("Columns/Col" + n));
@@ -20,7 +21,7 @@ public class PlayTests
             Assert.Equal(Enumerable.Range(1, 4).SelectMany(s => Enumerable.Range(2, 13).Select(v => (s * 100 + v).ToString())).OrderBy(c => c), cards.OrderBy(c => c));
             Assert.Equal("0", Game.Text("txtStepsVal"));
             Assert.Equal("0", Game.Text("txtScoreVal"));
-            Assert.Matches("^00:0[0-2]$", Game.Text("txtTimeVal"));
+            Assert.Matches("^00:0[0-3]$", Game.Text("txtTimeVal"));
             Assert.Equal("Победа", Game.Text("txtModeLabel"));
         }
     }
@@ -137,9 +138,10 @@ public class PlayTests
         {
             game.Layout("Deck1: *412", "Top1: *114 *102 *103 *104 *105 *106 *107 *108 *109 *110 *111 *112", "Top2: *214 *202 *203 *204 *205 *206 *207 *208 *209 *210 *211 *212",
                 "Top3: *314 *302 *303 *304 *305 *306 *307 *308 *309 *310 *311", "Top4: *414 *402 *403 *404 *405 *406 *407 *408 *409 *410 *411",
-                "Col1: *113", "Col2: *213 *312", "Col3: *313", "Col4: *413").Start("Klondike").Do("wait 1");
+                "Col1: *113", "Col2: 213 *312", "Col3: *313", "Col4: *413").Start("Klondike").Do("wait 1", "drag Card412 Top/Top4", "wait 1");
             Assert.Null(GameObject.Find("AutoCompete"));
-            game.Do("drag Card412 Top/Top4", "wait 1");
+            // Turning up the last face-down card of the resumed game offers the button.
+            game.Do("drag Card312 Card113", "wait 1");
             Assert.NotNull(GameObject.Find("AutoCompete"));
             game.Do("click Solitaire onAutoCompeteClick", "wait 3");
             Assert.Equal("", string.Concat(Enumerable.Range(1, 4).Select(n => Game.Pile("Columns/Col" + n))));
@@ -165,21 +167,21 @@ public class PlayTests
     [Fact]
     public void J12_ScoringAndItsUndo()
     {
-        // +5 waste to column, +10 waste to foundation, +10 +5 column to foundation turning a card up, -15 back to a column; then undone one by one.
+        // From 5: -15 foundation to column (stops at 0), +5 waste to column, +10 waste to foundation, +10 +5 column to foundation turning a card up, -15 back to a column; then undone one by one.
         using (Game game = new Game())
         {
-            game.Layout("Deck1: *405 *114 *211", "Col1: 302 *312", "Col3: 413 *102", "Col4: *303").Prefs("Score", 100).Start("Klondike").Do("wait 1");
-            string[] moves = { "drag Card211 Card312", "drag Card114 Top/Top1", "drag Card102 Top/Top1", "drag Card102 Card303" };
-            string[] scores = { "105", "115", "130", "115" };
-            for (int i = 0; i < 4; i++)
+            game.Layout("Deck1: *405 *114 *211", "Top2: *214 *202", "Col1: 302 *312", "Col3: 413 *102", "Col4: *303", "Col5: *403").Prefs("Score", 5).Start("Klondike").Do("wait 1");
+            string[] moves = { "drag Card202 Card403", "drag Card211 Card312", "drag Card114 Top/Top1", "drag Card102 Top/Top1", "drag Card102 Card303" };
+            string[] scores = { "0", "5", "15", "30", "15" };
+            for (int i = 0; i < 5; i++)
             {
                 game.Do(moves[i], "wait 1");
                 Assert.Equal(scores[i], Game.Text("txtScoreVal"));
             }
-            for (int i = 2; i >= -1; i--)
+            for (int i = 3; i >= -1; i--)
             {
                 game.Do("click Solitaire onUndoClick", "wait 1");
-                Assert.Equal(i < 0 ? "100" : scores[i], Game.Text("txtScoreVal"));
+                Assert.Equal(i < 0 ? "5" : scores[i], Game.Text("txtScoreVal"));
             }
         }
     }
