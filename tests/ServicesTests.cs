@@ -205,16 +205,21 @@ public class ServicesTests
                 JsonNode config = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "www", "config.json")));
                 change(config);
                 AdsManager.instance.Init(new JSONObject(config.ToJsonString()));
+                game.Do("wait 0.1");
                 for (int i = 0; i < calls; i++)
                 {
                     AdsManager.instance.showInterstitial();
+                    game.Do("wait 0.1");
                 }
                 Assert.True(AdsManager.instance.isInitialized);
                 return game.Log;
             }
         }
-        Assert.Equal(2, Regex.Matches(Run(c => c["adCounter"] = -1, 2), "^Appodeal.show INTERSTITIAL$", RegexOptions.Multiline).Count);
-        Assert.Contains("AdMob InterstitialAd.Show interstitial-test", Run(c => c["admob"]["interstitial"]["showOnLoad"] = true, 0));
-        Assert.Contains("Appodeal.show INTERSTITIAL|NON_SKIPPABLE_VIDEO", Run(c => c["admob"]["interstitial"]["adMobId"] = "", 0));
+        string every = Run(c => c["adCounter"] = -1, 2);
+        Assert.Equal(2, Regex.Matches(every, "^Appodeal.show INTERSTITIAL$", RegexOptions.Multiline).Count);
+        Assert.Equal(2, Regex.Matches(every, "^AdMob InterstitialAd.Show interstitial-test$", RegexOptions.Multiline).Count);
+        Assert.Contains("AdMob InterstitialAd.Show interstitial-test", Run(c => { c["admob"]["interstitial"]["showOnLoad"] = true; c["appodeal"]["enabled"] = false; }, 0));
+        Assert.Contains("Appodeal.initialize appodeal-test INTERSTITIAL|NON_SKIPPABLE_VIDEO\nAppodeal.setInterstitialCallbacks\nAppodeal.show INTERSTITIAL|NON_SKIPPABLE_VIDEO",
+            Run(c => c["admob"]["interstitial"]["adMobId"] = "", 0));
     }
 }

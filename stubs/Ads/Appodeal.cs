@@ -1,9 +1,11 @@
 // Stand-in for the Appodeal Unity SDK: ad services are not rebuilt and nothing is shown. Written
 // from the calls AdsManager makes and the listener methods it implements; each call prints one
-// line to standard output. Initialized ad types count as loaded.
+// line to standard output. Initialized ad types count as loaded (their listeners hear it on the next
+// frame), and a shown ad closes at once.
 using System;
 using System.Collections.Generic;
 using AppodealAds.Unity.Common;
+using UnityEngine;
 
 namespace AppodealAds.Unity.Common
 {
@@ -152,7 +154,7 @@ namespace AppodealAds.Unity.Api
             bannerListener = listener;
             if (listener != null && (initializedTypes & (BANNER_TOP | BANNER_BOTTOM)) != 0)
             {
-                listener.onBannerLoaded(false);
+                Player.later.Enqueue(() => listener.onBannerLoaded(false));
             }
         }
 
@@ -162,7 +164,7 @@ namespace AppodealAds.Unity.Api
             interstitialListener = listener;
             if (listener != null && (initializedTypes & INTERSTITIAL) != 0)
             {
-                listener.onInterstitialLoaded(false);
+                Player.later.Enqueue(() => listener.onInterstitialLoaded(false));
             }
         }
 
@@ -172,13 +174,28 @@ namespace AppodealAds.Unity.Api
             videoListener = listener;
             if (listener != null && (initializedTypes & NON_SKIPPABLE_VIDEO) != 0)
             {
-                listener.onNonSkippableVideoLoaded();
+                Player.later.Enqueue(() => listener.onNonSkippableVideoLoaded());
             }
         }
 
         public static void show(int types)
         {
             Console.WriteLine("Appodeal.show " + Names(types));
+            types &= initializedTypes;
+            if (bannerListener != null && (types & (BANNER_TOP | BANNER_BOTTOM)) != 0)
+            {
+                bannerListener.onBannerShown();
+            }
+            if (interstitialListener != null && (types & INTERSTITIAL) != 0)
+            {
+                interstitialListener.onInterstitialShown();
+                interstitialListener.onInterstitialClosed();
+            }
+            if (videoListener != null && (types & NON_SKIPPABLE_VIDEO) != 0)
+            {
+                videoListener.onNonSkippableVideoShown();
+                videoListener.onNonSkippableVideoClosed(true);
+            }
         }
 
         public static void hide(int types)

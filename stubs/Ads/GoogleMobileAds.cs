@@ -1,8 +1,10 @@
 // Stand-in for the Google Mobile Ads (AdMob) Unity SDK: ad services are not rebuilt and nothing is
 // shown. Written from the calls AdsManager makes; each call prints one line to standard output.
-// Loads succeed at once, except that an empty or null ad unit id makes the load fail.
+// Loads succeed on the next frame, except that an empty or null ad unit id makes the load fail; a
+// shown interstitial opens and closes at once.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
@@ -116,6 +118,11 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request)
         {
             Console.WriteLine("AdMob BannerView.LoadAd " + adUnitId + " [" + (request == null ? "null" : request.Summary) + "]");
+            Player.later.Enqueue(Loaded);
+        }
+
+        void Loaded()
+        {
             if (string.IsNullOrEmpty(adUnitId))
             {
                 if (OnAdFailedToLoad != null)
@@ -160,6 +167,11 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request)
         {
             Console.WriteLine("AdMob InterstitialAd.LoadAd " + adUnitId + " [" + (request == null ? "null" : request.Summary) + "]");
+            Player.later.Enqueue(Loaded);
+        }
+
+        void Loaded()
+        {
             if (string.IsNullOrEmpty(adUnitId))
             {
                 loaded = false;
@@ -186,6 +198,14 @@ namespace GoogleMobileAds.Api
         {
             Console.WriteLine("AdMob InterstitialAd.Show " + adUnitId);
             loaded = false;
+            if (OnAdOpening != null)
+            {
+                OnAdOpening(this, EventArgs.Empty);
+            }
+            if (OnAdClosed != null)
+            {
+                OnAdClosed(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -14,6 +14,8 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        /// <summary>The answers of the services' calls, run at the start of the next frame.</summary>
+        internal static readonly Queue<Action> later = new Queue<Action>();
         static int created;
         internal static int building;
 
@@ -28,6 +30,7 @@ namespace UnityEngine
             }
             behaviours.Clear();
             coroutines.Clear();
+            later.Clear();
             DG.Tweening.DOTween.KillAll();
             Time.time = 0f;
             Time.frameCount = 0;
@@ -95,12 +98,16 @@ namespace UnityEngine
                 : keyUp != KeyCode.None ? EventType.KeyUp : EventType.Repaint;
         }
 
-        /// <summary>One frame: Start of new scripts, Update, coroutines, tweens, OnGUI, then a pending scene load.</summary>
+        /// <summary>One frame: the services' answers, Start of new scripts, Update, coroutines, tweens, OnGUI, then a pending scene load.</summary>
         public static void Frame()
         {
             Time.deltaTime = FrameTime;
             Time.time += FrameTime;
             Time.frameCount++;
+            for (int n = later.Count; n > 0; n--)
+            {
+                later.Dequeue()();
+            }
             foreach (MonoBehaviour mb in Alive(b => b.awoken && !b.started))
             {
                 if (!mb.destroyed)
