@@ -66,9 +66,9 @@ public static class Program
                 {
                     Thread.Sleep(gap);
                 }
-                lastKey = DateTime.Now;
                 Player.SetInput(Input.mousePosition, false, false, false, Enum.Parse<KeyCode>(words[1]));
                 Player.Frame();
+                lastKey = DateTime.Now;
                 break;
             case "click":
                 Click(words[1], words[2]);

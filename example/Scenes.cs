@@ -182,6 +182,7 @@ public static class Scenes
 
     static void Test()
     {
+        new GameObject("AudioManager").AddComponent<AudioManager>().music = new AudioClip("music");
         Transform canvas = MakeCanvas();
         ResultTexts(MakeBox<GameResultBox>("GameResultBox", canvas, "Победа!"));
         new GameObject("TestScene").AddComponent<TestScene>();

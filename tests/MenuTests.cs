@@ -157,6 +157,9 @@ public class MenuTests
         {
             game.Start("Test").Do("wait 1");
             Assert.Equal("120 5:45 760 3509", string.Join(" ", new[] { "txtStepsValue", "txtTimeValue", "txtScoreValue", "txtRecordValue" }.Select(Game.Text)));
+            Assert.NotNull(Game.Find<AudioManager>("AudioManager"));
+            game.Do("click GameResultBox onCloseClick");
+            Assert.Null(Game.Find<GameResultBox>("GameResultBox"));
             game.Do("click TestScene onQuitClick");
             Assert.True(Player.QuitRequested);
         }

@@ -58,7 +58,21 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int sleepTimeout = SleepTimeout.SystemSetting;
+        static int timeout = SleepTimeout.SystemSetting;
+
+        /// <summary>Nothing sleeps: a change prints the new value.</summary>
+        public static int sleepTimeout
+        {
+            get { return timeout; }
+            set
+            {
+                if (value != timeout)
+                {
+                    Debug.Log("[screen] sleepTimeout " + value);
+                }
+                timeout = value;
+            }
+        }
     }
 
     /// <summary>Kept in a file in the data folder, written on every change.</summary>
