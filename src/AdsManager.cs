@@ -265,15 +265,16 @@ public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListe
         Debug.Log("call LoadExtConfig "+url);
         UnityWebRequest webRequest = UnityWebRequest.Get(url);
         yield return webRequest.SendWebRequest();
-        // Only network errors and status codes above 400 skip parsing. In that case no ads are set
+        // Network errors and status codes from 400 up skip parsing. In that case no ads are set
         // up and isInitialized stays false.
-        if (webRequest.isNetworkError || webRequest.responseCode > 400) {
+        if (webRequest.isNetworkError || webRequest.responseCode >= 400) {
             Debug.Log("Network error: " + webRequest.error);
         }
         else {
             string s = webRequest.downloadHandler.text;
             ParseAnswer(s);
         }
+        webRequest.Dispose();
     }
 
     private void ParseAnswer(string s) {

@@ -112,6 +112,7 @@ public class RemoteAPI : MonoBehaviour
         if (OnPutReady != null){
             OnPutReady(request);
         }
+        request.Dispose();
     }
 
     /// <summary>
@@ -128,8 +129,8 @@ public class RemoteAPI : MonoBehaviour
 
         yield return request.SendWebRequest();
 
-        // Response codes up to and including 400 are treated as success.
-        if (request.isNetworkError || (request.responseCode > 400))
+        // Response codes from 400 up are errors.
+        if (request.isNetworkError || (request.responseCode >= 400))
         {
             Debug1.Log("Network error: " + request.error);
         } else
@@ -145,6 +146,7 @@ public class RemoteAPI : MonoBehaviour
                 StartCoroutine(DownloadFile(filename, serverMd5));
             }
         }
+        request.Dispose();
     }
 
     /// <summary>
@@ -166,7 +168,7 @@ public class RemoteAPI : MonoBehaviour
         webRequest.downloadHandler = new DownloadHandlerFileRange(filePath, webRequest);
         yield return webRequest.SendWebRequest();
 
-        if (webRequest.isNetworkError || (webRequest.responseCode > 400))
+        if (webRequest.isNetworkError || (webRequest.responseCode >= 400))
         {
             Debug1.Log("Network error: " + webRequest.error);
         }
@@ -190,6 +192,7 @@ public class RemoteAPI : MonoBehaviour
         {
             OnDownloadReady(webRequest);
         }
+        webRequest.Dispose();
     }
 
     /// <summary>
@@ -337,8 +340,9 @@ public class RemoteAPI : MonoBehaviour
 
         if(list != null){
             // Rows are saved joined with ",\n", and Trim removes the newline. "a.zip,\nb.zip"
-            // gives keys "a.zip" and "b.zip". A duplicate row collapses into one key.
-            var rows = list.Split(',');
+            // gives keys "a.zip" and "b.zip". A duplicate row collapses into one key, and an empty
+            // file gives none.
+            var rows = list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string raskladTitle in rows)
             {
                 rasklads[raskladTitle.Trim()] = 0;

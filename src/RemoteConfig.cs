@@ -66,5 +66,6 @@ public class RemoteConfig : MonoBehaviour
         {
             OnErrorLoaded(error);
         }
+        request.Dispose();
     }
 }

@@ -127,12 +127,10 @@ public class Solitaire : MonoBehaviour {
 					card = cardsList.Get(i);
 					jc.Add( card.GetCurrentState().toJSON());
 					CardsList childCards = card.cards;
-					// Walks down the chain of nested cards. It indexes the children with the outer
-					// loop's i, not 0, so each card's chain is read at the same position as that
-					// card.
+					// Walks down the chain of nested cards: each card holds the next one at index 0.
 					while( childCards.Count > 0) {
-						jc.Add( childCards.Get(i).GetCurrentState().toJSON());
-						childCards = childCards.Get(i).cards;
+						jc.Add( childCards.Get(0).GetCurrentState().toJSON());
+						childCards = childCards.Get(0).cards;
 					}
 				}
 				jz.Add( jc);
@@ -797,9 +795,9 @@ public class Solitaire : MonoBehaviour {
 			}
 		}
 		
-		// The drop only counts when the nearest overlapping container is closer than 5/6 of the
-		// card width. testCard may still reject the move, which sends the card back.
-		if( distMin < card.rect.width * 5 / 6) {
+		// The drop only counts when an overlapping container was found and the nearest is closer
+		// than 5/6 of the card width. testCard may still reject the move, which sends the card back.
+		if( cont != null && distMin < card.rect.width * 5 / 6) {
 			cont = cont.testCard( card);
 			if( cont != null) {
 				Debug.Log("Nearest "+ cont.name +" dist: "+ distMin +" col:"+ cont.colNumber);
@@ -1511,8 +1509,8 @@ public class Solitaire : MonoBehaviour {
 		try {
 			JSONObject json = new JSONObject( str);
 			RestoreGameFromState( json);
-		} catch {
-			
+		} catch( System.Exception e) {
+			Debug.Log( e.Message);
 		}
 	}
 	#endregion

@@ -74,7 +74,10 @@ public class SplashScene : MonoBehaviour
                 nextScene = PlayerPrefs.GetInt("result_gdpr", 0) == 0 && locale != "Russian" ? GDPR_SCENE : NEXT_SCENE;
             }
         }
-        catch { }
+        catch (System.Exception e)
+        {
+            Debug.Log(e.Message);
+        }
     }
 
     private void OnErrorLoaded(string error)

@@ -148,6 +148,9 @@ public class ServicesTests
         {
             game.Start("Splash").Do("wait 1");
             Assert.Null(RemoteAPI.instance.loadRandomRasklad());
+            // An archive that held only "next" leaves an empty list file.
+            File.WriteAllText(Path.Combine(game.Data, "list.res"), "");
+            Assert.Null(RemoteAPI.instance.loadRandomRasklad());
             game.Start("Splash", server.ConfigUrl).Do("wait 1");
             Assert.EndsWith("\"server\":1}", RemoteAPI.instance.loadRandomRasklad());
             RemoteAPI.instance.printRaskladsStats();
