@@ -120,7 +120,7 @@ public class RemoteAPI : MonoBehaviour
     /// </summary>
     public IEnumerator DownloadRaskladsZip()
     {
-        Debug1.Log("DownloadRaskladsZip");
+        DebugLog.Log("DownloadRaskladsZip");
 
         //Запрашиваем md5 последнего ключа
         string filename = PlayerPrefs.GetString(PREFS_RASKLADS_KEY, SERVER_RASKLADS_FILE);
@@ -132,12 +132,12 @@ public class RemoteAPI : MonoBehaviour
         // Response codes from 400 up are errors.
         if (request.isNetworkError || (request.responseCode >= 400))
         {
-            Debug1.Log("Network error: " + request.error);
+            DebugLog.Log("Network error: " + request.error);
         } else
         {
             string serverMd5 = request.downloadHandler.text;
             string prefsMd5 = PlayerPrefs.GetString(API_ARCHIVE_MD5_KEY);
-            Debug1.Log("server md5: " + serverMd5 + " prefs md5: " + prefsMd5);
+            DebugLog.Log("server md5: " + serverMd5 + " prefs md5: " + prefsMd5);
             // The stored md5 changes only after a verified extract, so a failed attempt is retried
             // on the next run.
             if(serverMd5 != prefsMd5)
@@ -157,7 +157,7 @@ public class RemoteAPI : MonoBehaviour
     /// <param name="md5">md5</param>
     public IEnumerator DownloadFile(string filename, string md5)
     {
-        Debug1.Log("DownloadFile " + filename);
+        DebugLog.Log("DownloadFile " + filename);
 
         var filePath = getRaskladsFolder() + filename;
         var url = getRaskladsFileUrl(filename);
@@ -170,13 +170,13 @@ public class RemoteAPI : MonoBehaviour
 
         if (webRequest.isNetworkError || (webRequest.responseCode >= 400))
         {
-            Debug1.Log("Network error: " + webRequest.error);
+            DebugLog.Log("Network error: " + webRequest.error);
         }
         else
         {            
-            Debug1.Log("Response code: " + webRequest.responseCode);
+            DebugLog.Log("Response code: " + webRequest.responseCode);
             string localMd5 = Utility.FileMD5(filePath);
-            Debug1.Log("server md5: " + md5 + " local md5: " + localMd5);
+            DebugLog.Log("server md5: " + md5 + " local md5: " + localMd5);
             // Extraction and saving the md5 happen only on a match. The downloaded archive is
             // deleted in both cases.
             if (md5 == localMd5)
@@ -219,7 +219,7 @@ public class RemoteAPI : MonoBehaviour
                 {
                     entry.Extract(memoryStream);
                     nextRasklad = Encoding.UTF8.GetString(memoryStream.ToArray());
-                    Debug1.Log("Filename: " + entry.FileName + "\nContent: " + nextRasklad);
+                    DebugLog.Log("Filename: " + entry.FileName + "\nContent: " + nextRasklad);
                     if(entry.FileName == "next"){
                         // A name from the archive is stored only if it stays inside the cache
                         // folder.
@@ -241,7 +241,7 @@ public class RemoteAPI : MonoBehaviour
             }
         }
         saveRaskladsList(fileList);
-        Debug1.Log("Add new " + total + " rasklads");
+        DebugLog.Log("Add new " + total + " rasklads");
     }
 
     /// <summary>
@@ -257,7 +257,7 @@ public class RemoteAPI : MonoBehaviour
         // "../x.json", is skipped.
         if (!isInsideRaskladsFolder(zipFile))
         {
-            Debug1.Log("Skip entry outside rasklads folder: " + filename);
+            DebugLog.Log("Skip entry outside rasklads folder: " + filename);
             return result;
         }
         // An existing zip is never overwritten. False is returned then, so it is not counted.
@@ -275,7 +275,7 @@ public class RemoteAPI : MonoBehaviour
             }
             catch (Exception e)
             {
-                Debug1.Log(e.Message);
+                DebugLog.Log(e.Message);
             }
         }
 
@@ -288,7 +288,7 @@ public class RemoteAPI : MonoBehaviour
     /// <returns>Json string</returns>
     public string loadRandomRasklad()
     {
-        Debug1.Log("loadRandomRasklad");
+        DebugLog.Log("loadRandomRasklad");
         string result = null;
         ArrayList rasklads = getRaskladsList();
         if(rasklads.Count > 0)
@@ -302,7 +302,7 @@ public class RemoteAPI : MonoBehaviour
     }
     public string loadRasklad(string zipFile)
     {
-        Debug1.Log("loadRasklad " + zipFile);
+        DebugLog.Log("loadRasklad " + zipFile);
 
         string result = string.Empty;
         string filename = getRaskladsFolder() + zipFile;
@@ -316,7 +316,7 @@ public class RemoteAPI : MonoBehaviour
             {
                 entry.Extract(memoryStream);
                 result = Encoding.UTF8.GetString(memoryStream.ToArray());
-                Debug1.Log("Filename: " + entry.FileName + "\nContent: " + result);
+                DebugLog.Log("Filename: " + entry.FileName + "\nContent: " + result);
             }
         }
 
@@ -368,15 +368,15 @@ public class RemoteAPI : MonoBehaviour
         }
         catch (Exception e)
         {
-            Debug1.Log(e.Message);
+            DebugLog.Log(e.Message);
         }
     }
 
     public void printRaskladsStats(){
-        Debug1.Log("printRaskladsStats");
+        DebugLog.Log("printRaskladsStats");
 
         ArrayList list = getRaskladsList();
-        Debug1.Log("Total rasklads: " + list.Count);
+        DebugLog.Log("Total rasklads: " + list.Count);
     }
 
     private bool isInsideRaskladsFolder(string path)

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// All levels, including warnings and errors, go to the same plain Unity log call.
 /// </summary>
-public class Debug1
+public class DebugLog
 {
     public static void Log(string str)
     {
