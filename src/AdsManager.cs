@@ -229,7 +229,7 @@ public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListe
         if (enabled_admob_interstitial && interstitial != null && flag2 == 0)
         {
             //если включена межстраничка у admob и есть место показа
-            ShowInterstitial2();
+            ShowAdmobInterstitial();
         }
         //если включена межстраничка у appodeal и есть место показа
         if (enabled_appodeal_interstitial && flag2 == 0)
@@ -467,9 +467,9 @@ public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListe
         return adBuilder.Build();
     }
 
-    void ShowInterstitial2()
+    void ShowAdmobInterstitial()
     {
-        Debug.Log("call admob ShowInterstitial2");
+        Debug.Log("call admob ShowAdmobInterstitial");
         Debug.Log("interstitial: "+ interstitial + " isPaused: "+ isPaused);
         // Shows only an ad that is already loaded and only while not paused. Otherwise the chance
         // is skipped, with no retry.
@@ -671,11 +671,11 @@ public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListe
     {
         Debug.Log("admob HandleInterstitialLoaded showAdmobInterstitialOnLoad:" + showAdmobInterstitialOnLoad);
         loaded_admob_interstitial = true;
-        // One-shot, like the Appodeal handler. ShowInterstitial2 still skips the ad while paused,
-        // and the flag is cleared anyway.
+        // One-shot, like the Appodeal handler. ShowAdmobInterstitial still skips the ad while
+        // paused, and the flag is cleared anyway.
         if (showAdmobInterstitialOnLoad)
         {
-            ShowInterstitial2();
+            ShowAdmobInterstitial();
             showAdmobInterstitialOnLoad = false;
         }
     }

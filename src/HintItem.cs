@@ -25,7 +25,7 @@ public class HintItem
 		}
 	}
 
-	public Container GetCard1
+	public Container GetTarget
 	{
 		get {
 			return target;

@@ -731,10 +731,10 @@ public class Solitaire : MonoBehaviour {
 						    hints = FindCardHints( card);
 						    Debug.Log("FOUND HINTS "+ hints.Count);
 						    if( hints.Count > 0) {
-								if( hints[0].GetCard1 is ColumnCell) {
-									hints[0].GetCard1.transform.SetAsLastSibling();
+								if( hints[0].GetTarget is ColumnCell) {
+									hints[0].GetTarget.transform.SetAsLastSibling();
 								}
-								TakeCardToFindedContainer( card, hints[0].GetCard1);
+								TakeCardToFindedContainer( card, hints[0].GetTarget);
 						    } else {
 							    AudioManager.instance.PlaySound("sfx_shake");
 							    card.Undo(false);
@@ -1201,7 +1201,7 @@ public class Solitaire : MonoBehaviour {
 					List<HintItem> hints = FindCardHints( card);
 					if( hints.Count > 0) {
 						card.SetPrevState();
-						TakeCardToFindedContainer( card, hints[0].GetCard1);
+						TakeCardToFindedContainer( card, hints[0].GetTarget);
 						yield return new WaitForSeconds( START_NEXT_CARD);
 					}
 				}
