@@ -233,7 +233,7 @@ public class Card : Container
 			case 12:
 				txt = LeanLocalization.GetTranslationText( "Дама" );
 			break;
-			case 13:
+			case Container.KING:
 				txt = LeanLocalization.GetTranslationText( "Король" );
 			break;
 			case Container.ACE:
@@ -555,7 +555,7 @@ public class Card : Container
 			{
 				// The "12" case lets a 2 go on an ace that counts as 1, while a king may never go
 				// on an ace.
-				if ( ( this.Value == card.Value + 1 || card.Value - this.Value == 12 ) && ( card.Value != 13 || this.Value != ACE ) )
+				if ( ( this.Value == card.Value + 1 || card.Value - this.Value == 12 ) && ( card.Value != KING || this.Value != ACE ) )
 				{
 					res = this;
 				}

@@ -340,7 +340,7 @@ public class Solitaire : MonoBehaviour {
 
 	private void OnCardsStartFinished( Card card) {
 		Debug.Log("OnCardsStartFinished card.num:"+ card.num);
-		card.containerType = -3;
+		card.containerType = ContainerTypes.DECK;
 		if( card.num == CARDS_COUNT) {
 			StartCoroutine( RazdatByColumns());
 		}
@@ -399,7 +399,7 @@ public class Solitaire : MonoBehaviour {
 		int count = 0;
 		Card card;
 		for( int suit=1; suit <= 4; suit++) {
-			for( int value=2; value <= 14; value++) {
+			for( int value=2; value <= Container.ACE; value++) {
 				card = Card.FindCard( suit * 100 + value);
 				if( card != null && card.isOpened) count++;
 			}
@@ -830,32 +830,32 @@ public class Solitaire : MonoBehaviour {
 			smart_card.gameObject.tag = "DRAGGED";
 			if( !smart_card.isOpened) UpdateScoreCounter( scoring);
 			smart_card.OpenCard();
-			if( smart_card.containerType != -3) containers.Add( smart_card);
+			if( smart_card.containerType != ContainerTypes.DECK) containers.Add( smart_card);
 			card.PrevState.LinkedState = smart_card.PrevState;
 		}
 
 		scoring = 0;
 		// запись в хистори для правильного удаления открываемой карты
 		int ct = container.containerType;
-		if( card.containerType == -3 && ct == -4) {
+		if( card.containerType == ContainerTypes.DECK && ct == ContainerTypes.COLUMN) {
 			scoring = 5;
 			UpdateScoreCounter( scoring);
 		} 
-		if( card.containerType == -3 || card.containerType == -4) {
-			if( ct == -2) {
+		if( card.containerType == ContainerTypes.DECK || card.containerType == ContainerTypes.COLUMN) {
+			if( ct == ContainerTypes.TOP) {
 				scoring = 10;
 				UpdateScoreCounter(scoring);
 			}
 		}
-		if( card.containerType == -2 && ct == -4) {
+		if( card.containerType == ContainerTypes.TOP && ct == ContainerTypes.COLUMN) {
 			scoring = (scoreCounter < 15) ? -scoreCounter : -15;
 			UpdateScoreCounter( scoring);
 		} 
 		history.Add( card.PrevState.Clone( scoring));
 		
-		// Cards moved onto container type -4 are not re-added as drop targets. Every other
-		// destination makes the moved card a target.
-		if( card.containerType != -4) containers.Add( card);
+		// containerType is still the card's source here: a card that comes from a column is not
+		// added again as a drop target, and a card from anywhere else becomes one.
+		if( card.containerType != ContainerTypes.COLUMN) containers.Add( card);
 		UpdateStepCounter( 1);
 		container.TakeCards( card);
 	}
@@ -970,12 +970,12 @@ public class Solitaire : MonoBehaviour {
 					if( card.Value == (topCard.Value - 1) || (card.Value - topCard.Value) == 12) {
 						Container c = card.GetContainer();
 						// This skips moving a face-up card between two open cards of the same
-						// rank, which would bring no progress. Moves from container type -3, or
+						// rank, which would bring no progress. Moves from the deck, or
 						// from a closed card, are still allowed.
-						if( !(c is Card) || card.containerType == -3 || !((Card) c).isOpened || ((Card) c).Value != topCard.Value) {
+						if( !(c is Card) || card.containerType == ContainerTypes.DECK || !((Card) c).isOpened || ((Card) c).Value != topCard.Value) {
 							// A king (13) is never hinted onto an ace (14), even though the
 							// difference-of-12 rule would allow it.
-							if( card.Value != 13 || topCard.Value != 14) {
+							if( card.Value != Container.KING || topCard.Value != Container.ACE) {
 								Debug.Log("FOUND "+ card +" -> "+ topCard);
 								HintItem hi = new HintItem( card, topCard);
 								list.Add( hi);
@@ -986,7 +986,7 @@ public class Solitaire : MonoBehaviour {
 			} else {
 				// A king onto an empty column is hinted only when it does not already sit on an
 				// empty column cell.
-				if( card.Value == 13 && !(card.GetContainer() is ColumnCell)) {
+				if( card.Value == Container.KING && !(card.GetContainer() is ColumnCell)) {
 					Debug.Log("FOUND "+ card +" -> "+ cell);
 					HintItem hi = new HintItem( card, cell);
 					list.Add( hi);
@@ -1014,7 +1014,7 @@ public class Solitaire : MonoBehaviour {
 			} else {
 				// Only one empty foundation gets an ace hint, and it goes first in the list. The
 				// tap-to-move path uses the first hint, so aces go to the foundation first.
-				if( card.Value == 14 && !emptyTopHintAdded) {
+				if( card.Value == Container.ACE && !emptyTopHintAdded) {
 					Debug.Log("FOUND "+ card +" -> "+ top);
 					HintItem hi = new HintItem( card, top);
 					list.Insert( 0, hi);
@@ -1043,7 +1043,7 @@ public class Solitaire : MonoBehaviour {
 		}
 		
 		// Проверка возможных перемещений из колоды1 на колонку
-		if( deck1Container.cards.Count > 0 && deck1Container.GetTopCard().Value == 13) {
+		if( deck1Container.cards.Count > 0 && deck1Container.GetTopCard().Value == Container.KING) {
 			Card c = deck1Container.GetTopCard();
 			foreach( Container cell in cells) {
 				if( cell.cards.Count == 0) {
@@ -1090,7 +1090,7 @@ public class Solitaire : MonoBehaviour {
 				break;
 			}
 			// для "top" проверяем Value
-			if( hi.GetCard.Value == 14 && (hi.IdName.Substring(0,10) == item.IdName.Substring(0,10))) {
+			if( hi.GetCard.Value == Container.ACE && (hi.IdName.Substring(0,10) == item.IdName.Substring(0,10))) {
 				added = false;
 				break;
 			}
@@ -1125,7 +1125,7 @@ public class Solitaire : MonoBehaviour {
 		Card card;
 		int pos = 0;
 		for( int suit=1; suit <= 4; suit++) {
-			for( int value=2; value <= 14; value++) {
+			for( int value=2; value <= Container.ACE; value++) {
 				pos = (suit * 100) + value;
 				card = Card.FindCard( pos);
 				if( card == null) card = Card.Create( pos);
@@ -1423,7 +1423,7 @@ public class Solitaire : MonoBehaviour {
 				// The card is removed from the drop targets before its state is restored. The
 				// linked card is removed only if it was closed before, meaning it had been turned
 				// over by this move.
-				if( cs.CardContainer.containerType == -3) containers.Remove( cs.card);
+				if( cs.CardContainer.containerType == ContainerTypes.DECK) containers.Remove( cs.card);
 				cs.card.ApplyState( cs);
 				UpdateScoreCounter( -cs.score);
 				
