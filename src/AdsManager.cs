@@ -271,8 +271,7 @@ public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListe
             Debug.Log("Network error: " + webRequest.error);
         }
         else {
-            string s = webRequest.downloadHandler.text;
-            ParseAnswer(s);
+            ParseAnswer(webRequest.downloadHandler.text);
         }
         webRequest.Dispose();
     }

@@ -99,8 +99,7 @@ public class Card : Container
 
 	public bool isBlackAndRed(Card card)
 	{
-		bool res = SuiteBlack && card.SuiteRed || SuiteRed && card.SuiteBlack;
-		return res;
+		return SuiteBlack && card.SuiteRed || SuiteRed && card.SuiteBlack;
 	}
 
 	public int Value
@@ -581,11 +580,8 @@ public class Card : Container
 	/// </summary>
 	Sprite loadSprite( string imagename )
 	{
-		string suitePath =  CARD_PATH + imagename;
-		Texture2D spriteTexture = Resources.Load<Texture2D>( suitePath );
-		Sprite sp = Sprite.Create( spriteTexture, new Rect( 0f, 0f, spriteTexture.width, spriteTexture.height ), new Vector2(0.5f, 0.5f)	);
-		
-		return sp;
+		Texture2D spriteTexture = Resources.Load<Texture2D>( CARD_PATH + imagename );
+		return Sprite.Create( spriteTexture, new Rect( 0f, 0f, spriteTexture.width, spriteTexture.height ), new Vector2(0.5f, 0.5f)	);
 	}
 	
 	Transform getFront()

@@ -328,9 +328,7 @@ public class RemoteAPI : MonoBehaviour
     /// </summary>
     public ArrayList getRaskladsList()
     {
-        Hashtable rasklads = loadRaskladsList();
-        ArrayList list = new ArrayList(rasklads.Keys);
-        return list;
+        return new ArrayList(loadRaskladsList().Keys);
     }
 
     public Hashtable loadRaskladsList()

@@ -185,7 +185,7 @@ public class Solitaire : MonoBehaviour {
 		}
 		// The "server" flag marks a layout that came from the remote source. Such a layout is not
 		// sent back to the server when the game is won.
-		isServer = (state.GetField( "server").i == 1) ? true : false;
+		isServer = state.GetField( "server").i == 1;
 	}
 
 	private void SaveHistoryToPrefs() {
@@ -208,7 +208,7 @@ public class Solitaire : MonoBehaviour {
 					// A value of 0 or less marks a deck-flip entry. It is restored as a
 					// placeholder card with value -1, which onUndoClick treats as undoing a stock
 					// recycle.
-					if( (int)jo.GetField("value").i > 0) {
+					if( jo.GetField("value").i > 0) {
 						cardState.fromJSON( jo);
 						cardState.card	= Card.FindCard( cardState.cardValue);
 						// This assumes fromJSON resolved CardContainer. Any exception here is
@@ -754,9 +754,7 @@ public class Solitaire : MonoBehaviour {
 	private bool DetectCardDoubleClick( Card card) {
 		Debug.Log("DetectCardDoubleClick "+ card);
 		bool doubleClick = false;
-		long now;
-		System.DateTime time = System.DateTime.Now;
-		now = time.Ticks / 10000;
+		long now = System.DateTime.Now.Ticks / 10000;
 		long dt = now - lastClickMillisecondsTime;
 		Debug.Log("!!!!!!!!!!!!!!!!!!!!!!!!!! "+ dt);
 		if( lastClickCard == card) {
@@ -816,22 +814,22 @@ public class Solitaire : MonoBehaviour {
 		card.OnMoveFinish -= new Card.MethodOnMoveFinish( onUndoMoveFinish);
 		
 		// Выполнение перетаскивания по найденному контейнеру
-		Container smart_container = card.GetContainer();
+		Container parentContainer = card.GetContainer();
 		int scoring = 0;
 		// When the card leaves a face-down card in a column, that card is turned face up. It
 		// scores 5 only if it was closed, and its previous state is linked so a single undo
 		// reverts both cards.
-		if( smart_container is Card) {
+		if( parentContainer is Card) {
 			
 			scoring = 5;
 			// Перевернута карта в колонке
-			Card smart_card = (Card) smart_container;
-			smart_card.SetPrevState( smart_card.isOpened ? 0 : scoring);
-			smart_card.gameObject.tag = "DRAGGED";
-			if( !smart_card.isOpened) UpdateScoreCounter( scoring);
-			smart_card.OpenCard();
-			if( smart_card.containerType != ContainerTypes.DECK) containers.Add( smart_card);
-			card.PrevState.LinkedState = smart_card.PrevState;
+			Card parentCard = (Card) parentContainer;
+			parentCard.SetPrevState( parentCard.isOpened ? 0 : scoring);
+			parentCard.gameObject.tag = "DRAGGED";
+			if( !parentCard.isOpened) UpdateScoreCounter( scoring);
+			parentCard.OpenCard();
+			if( parentCard.containerType != ContainerTypes.DECK) containers.Add( parentCard);
+			card.PrevState.LinkedState = parentCard.PrevState;
 		}
 
 		scoring = 0;
@@ -1036,8 +1034,8 @@ public class Solitaire : MonoBehaviour {
 		Card card;
 		
 		// Ищем все возможные перемещения карт
-		foreach( int tag in cl) {
-			card = CardsList.GetByValue( tag);
+		foreach( int cardValue in cl) {
+			card = CardsList.GetByValue( cardValue);
 			list = FindCardHints( card);
 			AddHintsToList(list);
 		}
@@ -1184,8 +1182,7 @@ public class Solitaire : MonoBehaviour {
 		
 		// Times under one hour show as mm:ss, and longer ones as hh:mm:ss. Example:
 		// 3725 s gives 01:02:05, and hours wrap after 24.
-		string str = (timestamp < 3600) ? string.Format("{0:d2}:{1:d2}", minutes, seconds) : string.Format("{0:d2}:{1:d2}:{2:d2}", hours, minutes, seconds);
-		return str;
+		return (timestamp < 3600) ? string.Format("{0:d2}:{1:d2}", minutes, seconds) : string.Format("{0:d2}:{1:d2}:{2:d2}", hours, minutes, seconds);
 	}
 	#endregion
 	
